@@ -226,7 +226,7 @@ namespace NetSqlBulk
             // The default batch is 100000 rows per round trip, and the timeout is 10000 seconds.
             BatchSize = 100000;
             BulkCopyTimeout = 10000;
-            FieldTerminator = "/t";
+            FieldTerminator = "\t";
             FieldCount = 0;
             KeepIdentity = false;
             DestinationColumnMappings = "";
