@@ -460,7 +460,11 @@ namespace NetSqlBulk
                 }
                 else
                 {
-                    if (SqlBulkCopy.ColumnMappings.Count > i && (SqlBulkCopy.ColumnMappings[i].DestinationColumn == "KAYITYAPANKUL" || SqlBulkCopy.ColumnMappings[i].DestinationColumn == "DUZELTMEYAPANKUL"))
+                    // DatabaseType 1 loads into Oracle, where only OracleBulkCopy is set.
+                    string Hedef = null;
+                    if (SqlBulkCopy != null && SqlBulkCopy.ColumnMappings.Count > i) Hedef = SqlBulkCopy.ColumnMappings[i].DestinationColumn;
+                    if (OracleBulkCopy != null && OracleBulkCopy.ColumnMappings.Count > i) Hedef = OracleBulkCopy.ColumnMappings[i].DestinationColumn;
+                    if (Hedef == "KAYITYAPANKUL" || Hedef == "DUZELTMEYAPANKUL")
                         return TruncateLongString(Values2[i].ToString(), 12);
                     else
                     return Values2[i];
