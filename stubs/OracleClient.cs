@@ -68,17 +68,7 @@ namespace Oracle.DataAccess.Client
         {
             List<string> Adlar = new List<string>();
             List<Type> Tipler = new List<Type>();
-            // Only the column layout is kept, and the PostgreSQL reader is closed at once, so the
-            // connection is free for the load that follows.
-            using (NpgsqlCommand Kmt = new NpgsqlCommand(CommandText, Connection.PostgresConnection))
-            using (NpgsqlDataReader Rdr = Kmt.ExecuteReader(CommandBehavior.SchemaOnly))
-            {
-                for (int i = 0; i < Rdr.FieldCount; i++)
-                {
-                    Adlar.Add(Rdr.GetName(i));
-                    Tipler.Add(Rdr.GetFieldType(i));
-                }
-            }
+            PostgresBulkCopy.ReadColumns(Connection.PostgresConnection, CommandText, Adlar, Tipler);
             return new OracleDataReader(Adlar, Tipler);
         }
     }

@@ -56,6 +56,23 @@ namespace Stubs
             return Hedef.ConnectionString;
         }
         /// <summary>
+        /// Sorgunun kolon adlarını ve tiplerini okur
+        /// </summary>
+        public static void ReadColumns(NpgsqlConnection pConnection, string pSql, List<string> pNames, List<Type> pTypes)
+        {
+            // Only the column layout is read, and the reader is closed at once, so the connection is
+            // free for the load that follows.
+            using (NpgsqlCommand Kmt = new NpgsqlCommand(pSql, pConnection))
+            using (NpgsqlDataReader Rdr = Kmt.ExecuteReader(CommandBehavior.SchemaOnly))
+            {
+                for (int i = 0; i < Rdr.FieldCount; i++)
+                {
+                    pNames.Add(Rdr.GetName(i));
+                    pTypes.Add(Rdr.GetFieldType(i));
+                }
+            }
+        }
+        /// <summary>
         /// Okuyucudaki satırları tabloya ekler
         /// </summary>
         protected void Load(NpgsqlConnection pConnection, IDataReader pReader, string pOverriding)
@@ -64,12 +81,10 @@ namespace Stubs
             if (Eslesmeler.Count == 0)
             {
                 // With no mappings, field i goes to the table's i-th column.
-                using (NpgsqlCommand Kmt = new NpgsqlCommand("SELECT * FROM " + DestinationTableName + " WHERE 1=2", pConnection))
-                using (NpgsqlDataReader Rdr = Kmt.ExecuteReader(CommandBehavior.SchemaOnly))
-                {
-                    for (int i = 0; i < pReader.FieldCount; i++)
-                        Eslesmeler.Add(new BulkCopyColumnMapping { SourceOrdinal = i, DestinationColumn = Rdr.GetName(i) });
-                }
+                List<string> Adlar = new List<string>();
+                ReadColumns(pConnection, "SELECT * FROM " + DestinationTableName + " WHERE 1=2", Adlar, new List<Type>());
+                for (int i = 0; i < pReader.FieldCount; i++)
+                    Eslesmeler.Add(new BulkCopyColumnMapping { SourceOrdinal = i, DestinationColumn = Adlar[i] });
             }
             // Column names are quoted as written; the values go as positional parameters.
             string Sql = "INSERT INTO " + DestinationTableName + " (" + string.Join(", ", Eslesmeler.Select(m => "\"" + m.DestinationColumn + "\""))
