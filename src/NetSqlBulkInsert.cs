@@ -64,11 +64,10 @@ namespace NetSqlBulk
                 // pulls any values.
                 using (MyFileDataReader reader = new MyFileDataReader(Options, Tipler))
                 {
-
+                    SqlBulkCopy Sql = null;
+                    OracleBulkCopy Ora = null;
                     try
                     {
-                        SqlBulkCopy Sql = null;
-                        OracleBulkCopy Ora = null;
                         // KeepIdentity changes only the SQL Server options. The Oracle bulk copy
                         // is built the same way in both branches.
                         if (!Options.KeepIdentity)
@@ -147,14 +146,17 @@ namespace NetSqlBulk
                                 Tipler.Add(Tip);
                                 Sutunlar.Add(SutunAdi, Tip);
                             }
+                            Rdr.Close();
+                            Kmt.Dispose();
                             if (Options.DestinationColumnMappings != null)
                             {
                                 if (Options.DestinationColumnMappings != "")
                                 {
                                     // When a mapping list is given, the type list is rebuilt in
                                     // mapping order, so that type i lines up with source field i
-                                    // in GetValue. A mapped name that is not in the table adds no
-                                    // type, and the types after it move up one place.
+                                    // in GetValue. A mapped name that is not in the table adds a null
+                                    // type, so its text is passed on unconverted and the types after
+                                    // it keep their places.
                                     Tipler.Clear();
                                     List<string> Liste = Options.DestinationColumnMappings.Split(';').ToList();
                                     for (int i = 0; i < Liste.Count; i++)
@@ -162,9 +164,10 @@ namespace NetSqlBulk
                                         Ora.ColumnMappings.Add(i, Liste.ElementAt(i));
                                         Type ReturnType = null;
                                         // Column names are matched exactly as written in the
-                                        // mapping list, so their case must match the names the
-                                        // schema query returns.
-                                        if (Sutunlar.TryGetValue(Liste.ElementAt(i), out ReturnType)) Tipler.Add(ReturnType);
+                                        // mapping list, so a name whose case differs from the names
+                                        // the schema query returns counts as not in the table.
+                                        Sutunlar.TryGetValue(Liste.ElementAt(i), out ReturnType);
+                                        Tipler.Add(ReturnType);
                                     }
                                 }
                             }
@@ -182,6 +185,11 @@ namespace NetSqlBulk
                             // CurrentColIndex is the last field that was asked for.
                             throw new Exception(e.Message + System.Environment.NewLine + "Current Row Index: " + reader.CurrentIndex.ToString() + " - Current Column Index: " + reader.CurrentColIndex.ToString(), e);
                         }
+                    }
+                    finally
+                    {
+                        // The Oracle connection is closed also when the load stops with an error.
+                        if (Ora != null) Ora.Close();
                     }
                 }
             }
@@ -381,7 +389,7 @@ namespace NetSqlBulk
             if (TypeList.Count > i)
                 return TypeList[i];
             else
-                return (System.Type)this[i];
+                return typeof(System.String);
         }
         /// <summary>
         /// Kolon ismi
@@ -482,10 +490,10 @@ namespace NetSqlBulk
         /// </summary>
         public int GetValues(object[] values)
         {
-            Fill(ref values);
-            // Only the first FieldCount values are copied back. A line with fewer fields than
-            // FieldCount makes the copy throw.
-            Array.Copy(values, Values2, FieldCount);
+            Fill(ref Values2);
+            // Only the first FieldCount values are copied into the caller's array. A line with fewer
+            // fields than FieldCount makes the copy throw.
+            Array.Copy(Values2, values, FieldCount);
             return FieldCount;
         }
 
@@ -565,7 +573,7 @@ namespace NetSqlBulk
         /// </summary>
         public bool IsDBNull(int i)
         {
-            return this[i] is DBNull;
+            return this[i] == null;
         }
 
         /// <summary>

@@ -71,6 +71,10 @@ namespace Oracle.DataAccess.Client
             PostgresBulkCopy.ReadColumns(Connection.PostgresConnection, CommandText, Adlar, Tipler);
             return new OracleDataReader(Adlar, Tipler);
         }
+        public void Dispose()
+        {
+            // The PostgreSQL command is disposed in ExecuteReader, so nothing is left to release.
+        }
     }
     /// <summary>
     /// Sorgunun kolon düzenini veren okuyucu
@@ -96,6 +100,10 @@ namespace Oracle.DataAccess.Client
         public Type GetFieldType(int i)
         {
             return fTypes[i];
+        }
+        public void Close()
+        {
+            // ExecuteReader has already closed the PostgreSQL reader, so nothing is left to release.
         }
     }
 }
