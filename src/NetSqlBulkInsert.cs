@@ -162,12 +162,12 @@ namespace NetSqlBulk
                                     for (int i = 0; i < Liste.Count; i++)
                                     {
                                         Ora.ColumnMappings.Add(i, Liste.ElementAt(i));
-                                        Type ReturnType = null;
+                                        Type Tip = null;
                                         // Column names are matched exactly as written in the
                                         // mapping list, so a name whose case differs from the names
                                         // the schema query returns counts as not in the table.
-                                        Sutunlar.TryGetValue(Liste.ElementAt(i), out ReturnType);
-                                        Tipler.Add(ReturnType);
+                                        Sutunlar.TryGetValue(Liste.ElementAt(i), out Tip);
+                                        Tipler.Add(Tip);
                                     }
                                 }
                             }
@@ -256,7 +256,7 @@ namespace NetSqlBulk
         public SqlBulkCopy SqlBulkCopy { get; set; }
         public OracleBulkCopy OracleBulkCopy { get; set; }
 
-        protected object[] Values2;
+        protected object[] Values;
 
 
 
@@ -276,7 +276,7 @@ namespace NetSqlBulk
             Stream = new StreamReader(pNetSqlBulkInsertOptions.FilePath, System.Text.Encoding.UTF8,true);
             // This holds FieldCount slots until the first Read, which replaces it with the fields
             // of the current line.
-            Values2 = new object[fFieldCount];
+            Values = new object[fFieldCount];
             TypeList = pTypeList;
         }
         /// <summary>
@@ -286,7 +286,7 @@ namespace NetSqlBulk
         {
             // Clearing the arrays releases the row values before the stream is closed.
             Array.Clear(FieldTerminator, 0, FieldTerminator.Length);
-            Array.Clear(Values2, 0, Values2.Length);
+            Array.Clear(Values, 0, Values.Length);
             
             Stream.Close();
             Stream.Dispose();
@@ -334,7 +334,7 @@ namespace NetSqlBulk
                     // StringSplitOptions.None keeps empty fields, so every value stays at its own
                     // position. With a ";" terminator, "a;;b" gives three fields, and the middle
                     // one is empty. The array length follows the line, not FieldCount.
-                    Values2 = CurrentRecord.Split(FieldTerminator,StringSplitOptions.None);
+                    Values = CurrentRecord.Split(FieldTerminator,StringSplitOptions.None);
                     CurrentIndex++;
             }
             return (!Eof);
@@ -396,7 +396,7 @@ namespace NetSqlBulk
         /// </summary>
         public string GetName(int i)
         {
-            return Values2[i].ToString();
+            return Values[i].ToString();
         }
         /// <summary>
         /// Hiç kullanılmıyor
@@ -411,7 +411,7 @@ namespace NetSqlBulk
         /// </summary>
         public string GetString(int i)
         {
-            return Values2[i].ToString();
+            return Values[i].ToString();
         }
         /// <summary>
         /// Geçerli kaydın kolon değeri
@@ -420,7 +420,7 @@ namespace NetSqlBulk
         {
             CurrentColIndex = i;
             // An empty field is sent as a database null rather than as an empty string.
-            if ((string)Values2[i] == "") return DBNull.Value;
+            if ((string)Values[i] == "") return DBNull.Value;
             else
             {
                 // Only DatabaseType 2 converts text to the column's .NET type. Every other value
@@ -431,7 +431,7 @@ namespace NetSqlBulk
                     // Values bound for these two destination columns are cut to at most 12
                     // characters. For example, "ABCDEFGHIJKLMNOP" becomes "ABCDEFGHIJKL".
                     if (OracleBulkCopy.ColumnMappings.Count > i && (OracleBulkCopy.ColumnMappings[i].DestinationColumn == "KAYITYAPANKUL" || OracleBulkCopy.ColumnMappings[i].DestinationColumn == "DUZELTMEYAPANKUL"))
-                        return TruncateLongString(Values2[i].ToString(), 12);
+                        return TruncateLongString(Values[i].ToString(), 12);
                     else
                     {
 
@@ -439,31 +439,31 @@ namespace NetSqlBulk
                         // in the file must follow it. Text that does not parse throws, and that
                         // exception is reported with the row and column indexes.
                         if (this.TypeList[i] == typeof(System.Char) || this.TypeList[i] == typeof(char))
-                            return (string)Values2[i];
+                            return (string)Values[i];
                         else if (this.TypeList[i] == typeof(System.String) || this.TypeList[i] == typeof(string))
-                            return (string)Values2[i];
+                            return (string)Values[i];
                         else if (this.TypeList[i] == typeof(System.DateTime))
-                            return DateTime.Parse((string)Values2[i]);
+                            return DateTime.Parse((string)Values[i]);
                         else if (this.TypeList[i] == typeof(System.Int64))
-                            return long.Parse((string)Values2[i]);
+                            return long.Parse((string)Values[i]);
                         else if (this.TypeList[i] == typeof(System.Int32))
-                            return int.Parse((string)Values2[i]);
+                            return int.Parse((string)Values[i]);
                         else if (this.TypeList[i] == typeof(System.Int16))
-                            return Int16.Parse((string)Values2[i]);
+                            return Int16.Parse((string)Values[i]);
                         else if (this.TypeList[i] == typeof(System.SByte) || this.TypeList[i] == typeof(sbyte))
-                            return SByte.Parse((string)Values2[i]);
+                            return SByte.Parse((string)Values[i]);
                         else if (this.TypeList[i] == typeof(System.Byte) || this.TypeList[i] == typeof(byte))
-                            return Byte.Parse((string)Values2[i]);
+                            return Byte.Parse((string)Values[i]);
                         else if (this.TypeList[i] == typeof(System.Decimal) || this.TypeList[i] == typeof(decimal))
-                            return Decimal.Parse((string)Values2[i]);
+                            return Decimal.Parse((string)Values[i]);
                         else if (this.TypeList[i] == typeof(System.Single))
-                            return Double.Parse((string)Values2[i]);
+                            return Double.Parse((string)Values[i]);
                         else if (this.TypeList[i] == typeof(System.Double) || this.TypeList[i] == typeof(double))
-                            return Double.Parse((string)Values2[i]);
+                            return Double.Parse((string)Values[i]);
                         else if (this.TypeList[i] == typeof(System.Byte[]) || this.TypeList[i] == typeof(byte[]))
-                            return (string)Values2[i];
+                            return (string)Values[i];
                         else
-                            return Values2[i];
+                            return Values[i];
                     }
                 }
                 else
@@ -473,9 +473,9 @@ namespace NetSqlBulk
                     if (SqlBulkCopy != null && SqlBulkCopy.ColumnMappings.Count > i) Hedef = SqlBulkCopy.ColumnMappings[i].DestinationColumn;
                     if (OracleBulkCopy != null && OracleBulkCopy.ColumnMappings.Count > i) Hedef = OracleBulkCopy.ColumnMappings[i].DestinationColumn;
                     if (Hedef == "KAYITYAPANKUL" || Hedef == "DUZELTMEYAPANKUL")
-                        return TruncateLongString(Values2[i].ToString(), 12);
+                        return TruncateLongString(Values[i].ToString(), 12);
                     else
-                    return Values2[i];
+                    return Values[i];
                 }
             }
         }
@@ -490,10 +490,10 @@ namespace NetSqlBulk
         /// </summary>
         public int GetValues(object[] values)
         {
-            Fill(ref Values2);
+            Fill(ref Values);
             // Only the first FieldCount values are copied into the caller's array. A line with fewer
             // fields than FieldCount makes the copy throw.
-            Array.Copy(Values2, values, FieldCount);
+            Array.Copy(Values, values, FieldCount);
             return FieldCount;
         }
 
@@ -503,9 +503,9 @@ namespace NetSqlBulk
         public object this[int i]
         {
             get {
-                if ((string)Values2[i] == "") return null;
+                if ((string)Values[i] == "") return null;
                 else
-                return Values2[i]; }
+                return Values[i]; }
         }
         /// <summary>
         /// Hiç kullanılmıyor
